@@ -1,0 +1,20 @@
+using System.Net.Http;
+using System.Net.Http.Headers;
+
+using Newtonsoft.Json;
+
+namespace com.galnotia.sw.client.proxy.standard.local.morpheus
+{
+    public class DoxType : BaseProxy<model.local.morpheus.DoxType>
+    {
+        public DoxType(string ConnectionString) : base(ConnectionString) { }
+
+        public override string AppUrl
+        {
+            get
+            {
+                return "sw/local/morpheus/doxtype";
+            }
+        }
+    }
+}
