@@ -1,0 +1,6 @@
+namespace com.galnotia.sw.model.local.hannibal
+{
+    public class Report : BaseClass
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace com.galnotia.sw.model.local.morpheus
+{
+    public class Directory : BaseClass
+    {
+    }
+}
