@@ -111,7 +111,167 @@ namespace SwServer
 
             #endregion //Entities
 
+            MapDocuments(Secure.MapGroup("sw/local/morpheus/dox"), Doxs, Indexs, Settings);
+
             return App;
+        }
+
+        private static void MapDocuments(RouteGroupBuilder Urls, OrderedDictionary<Guid, Dox> Doxs, OrderedDictionary<Guid, DoxIndex> Indexs, IConfiguration Settings)
+        {
+            var Files = new Dictionary<Guid, byte[]>();
+
+            IResult WithFile(Guid DoxId, Func<Dox, byte[], IResult> Then)
+            {
+                lock (Doxs)
+                    return Doxs.TryGetValue(DoxId, out var Dox) && Files.TryGetValue(DoxId, out var Data) ? Then(Dox, Data) : Results.NotFound();
+            }
+
+            async Task<(string FileName, byte[] Data)> ReadFileAsync(HttpRequest Request)
+            {
+                var Form = await Request.ReadFormAsync();
+                using var Stream = new MemoryStream();
+                await Form.Files["File"].CopyToAsync(Stream);
+                return (Form["FileName"], Stream.ToArray());
+            }
+
+            byte[] Preview(byte[] Data) => Data.AsSpan().StartsWith("%PDF"u8) ? Data : WritePdf(Encoding.UTF8.GetString(Data).Split('\n'));
+
+            IResult Search(List<string> Texts)
+            {
+                lock (Doxs)
+                    return Results.Ok(Doxs.Values.Where(x => Texts.Count > 0 && Files.TryGetValue(x.Id, out var Data)
+                        && Texts.All(Text => Encoding.UTF8.GetString(Data).Contains(Text, StringComparison.OrdinalIgnoreCase))).ToList());
+            }
+
+            Urls.MapPost("upload/file", async (HttpRequest Request) =>
+            {
+                var File = await ReadFileAsync(Request);
+                var Form = await Request.ReadFormAsync();
+                var Input = Form.ContainsKey("DoxInput") ? JsonSerializer.Deserialize<DoxInput>(Form["DoxInput"], JsonSerializerOptions.Web) : new DoxInput();
+                var Dox = new Dox { Id = Guid.NewGuid(), Name = File.FileName, DirectoryId = Input.DirectoryId };
+
+                lock (Doxs)
+                {
+                    Doxs[Dox.Id] = Dox;
+                    Files[Dox.Id] = File.Data;
+                }
+                return Results.Ok(Dox);
+            });
+
+            Urls.MapPost("update/file/{doxId:guid}", async (Guid doxId, HttpRequest Request) =>
+            {
+                var File = await ReadFileAsync(Request);
+
+                lock (Doxs)
+                {
+                    if (!Doxs.TryGetValue(doxId, out var Dox))
+                        return Results.NotFound();
+
+                    Dox.Name = File.FileName;
+                    Files[doxId] = File.Data;
+                    return Results.Ok();
+                }
+            });
+
+            Urls.MapGet("get/grid/{directoryId:guid}", (Guid directoryId) =>
+            {
+                lock (Doxs)
+                    return Results.Ok(new DoxViewGrid { Doxs = Doxs.Values.Where(x => x.DirectoryId == directoryId).ToList() });
+            });
+
+            Urls.MapGet("get/file/original/{doxId:guid}", (Guid doxId) => WithFile(doxId, (Dox, Data) =>
+                Results.Ok(new DoxFile { FileName = Dox.Name, Data = Data })));
+
+            Urls.MapGet("get/file/preview/pdf/{doxId:guid}", (Guid doxId) => WithFile(doxId, (Dox, Data) =>
+                Results.Ok(new DoxFile { FileName = Path.ChangeExtension(Dox.Name, ".pdf"), Data = Preview(Data) })));
+
+            Urls.MapGet("get/file/preview64/pdf/{doxId:guid}", (Guid doxId) => WithFile(doxId, (Dox, Data) =>
+                Results.Ok(new DoxFile { FileName = Path.ChangeExtension(Dox.Name, ".pdf"), Data64 = Convert.ToBase64String(Preview(Data)) })));
+
+            Urls.MapPost("search/files/fulltexts", Search);
+            Urls.MapPost("search/files/grid/fulltexts", Search);
+
+            Urls.MapPost("update/range/indexs", (DoxsIndexs Input) =>
+            {
+                lock (Doxs)
+                {
+                    if (Input.DoxIds.Any(x => !Doxs.ContainsKey(x)))
+                        return Results.NotFound();
+                }
+
+                lock (Indexs)
+                {
+                    foreach (var DoxId in Input.DoxIds)
+                    {
+                        foreach (var Index in Input.Indexs)
+                        {
+                            var Found = Indexs.Values.FirstOrDefault(x => x.DoxId == DoxId && x.ItemIndexId == Index.ItemIndexId);
+                            if (Found != null)
+                                Found.Value = Index.Value;
+                            else
+                            {
+                                var Added = new DoxIndex { Id = Guid.NewGuid(), DoxId = DoxId, ItemIndexId = Index.ItemIndexId, Value = Index.Value };
+                                Indexs[Added.Id] = Added;
+                            }
+                        }
+                    }
+                }
+                return Results.Ok();
+            });
+
+            Urls.MapPost("email/files", (DoxEmail Email) =>
+            {
+                if (string.IsNullOrWhiteSpace(Email.To) || Email.DoxIds == null || Email.DoxIds.Count == 0)
+                    return Results.BadRequest();
+
+                using var Message = new MailMessage(Settings["MailFrom"], Email.To) { Subject = Email.Subject ?? "" };
+                lock (Doxs)
+                {
+                    if (Email.DoxIds.Any(x => !Doxs.ContainsKey(x) || !Files.ContainsKey(x)))
+                        return Results.NotFound();
+
+                    Email.DoxIds.ForEach(x => Message.Attachments.Add(new Attachment(new MemoryStream(Files[x]), Doxs[x].Name)));
+                }
+
+                var Outbox = System.IO.Directory.CreateDirectory(Settings["Outbox"]).FullName;
+                using var Smtp = new SmtpClient { DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory, PickupDirectoryLocation = Outbox };
+                Smtp.Send(Message);
+                return Results.Ok();
+            });
+        }
+
+        /// <summary>A one-page PDF of the given lines in the built-in Helvetica font (Latin-1 text).</summary>
+        private static byte[] WritePdf(IEnumerable<string> Lines)
+        {
+            var Content = new StringBuilder("BT /F1 11 Tf 14 TL 50 800 Td\n");
+            foreach (var Line in Lines)
+                Content.Append('(').Append(Line.TrimEnd('\r').Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)")).Append(") '\n");
+            Content.Append("ET");
+
+            var Objects = new[]
+            {
+                "<< /Type /Catalog /Pages 2 0 R >>",
+                "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 4 0 R >> >> /Contents 5 0 R >>",
+                "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding >>",
+                string.Format("<< /Length {0} >>\nstream\n{1}\nendstream", Content.Length, Content)
+            };
+
+            // Latin-1 writes one byte a character, so lengths and offsets are counted in characters.
+            var Pdf = new StringBuilder("%PDF-1.4\n");
+            var Offsets = new List<int>();
+            for (int i = 0; i < Objects.Length; i++)
+            {
+                Offsets.Add(Pdf.Length);
+                Pdf.AppendFormat("{0} 0 obj\n{1}\nendobj\n", i + 1, Objects[i]);
+            }
+
+            var Xref = Pdf.Length;
+            Pdf.AppendFormat("xref\n0 {0}\n0000000000 65535 f \n", Objects.Length + 1);
+            Offsets.ForEach(x => Pdf.AppendFormat("{0:D10} 00000 n \n", x));
+            Pdf.AppendFormat("trailer\n<< /Size {0} /Root 1 0 R >>\nstartxref\n{1}\n%%EOF\n", Objects.Length + 1, Xref);
+
+            return Encoding.Latin1.GetBytes(Pdf.ToString());
         }
 
         private static OrderedDictionary<Guid, T> MapStore<T>(RouteGroupBuilder Secure, string AppUrl) where T : BaseClass

@@ -114,9 +114,7 @@ namespace com.galnotia.sw.client.proxy.standard.local.morpheus
             {
                 var Url = new Uri(string.Format("{0}/{1}/{2}/search/files/fulltexts", this.BaseUrl, SessionId.ToString(STRING_GUID_FORMAT), this.AppUrl)).AbsoluteUri;
 
-                await this.DoHttpPostGenericAsync<List<model.local.morpheus.Dox>>(Url, FullTexts);
-                
-                return null;
+                return await this.DoHttpPostGenericAsync<List<model.local.morpheus.Dox>>(Url, FullTexts);
             }
             catch (Exception)
             {
@@ -130,9 +128,7 @@ namespace com.galnotia.sw.client.proxy.standard.local.morpheus
             {
                 var Url = new Uri(string.Format("{0}/{1}/{2}/search/files/grid/fulltexts", this.BaseUrl, SessionId.ToString(STRING_GUID_FORMAT), this.AppUrl)).AbsoluteUri;
 
-                await this.DoHttpPostGenericAsync<List<model.local.morpheus.Dox>>(Url, FullTexts);
-
-                return null;
+                return await this.DoHttpPostGenericAsync<List<model.local.morpheus.Dox>>(Url, FullTexts);
             }
             catch (Exception)
             {
