@@ -12,22 +12,9 @@ using proxy = com.galnotia.sw.client.proxy.standard;
 
 namespace Tests
 {
-    public class DoxTests : IClassFixture<ServerFixture>, IAsyncLifetime
+    public class DoxTests : DoxProxyTests
     {
-        private readonly ServerFixture Server;
-        private readonly proxy.local.morpheus.Dox Proxy;
-        private readonly Guid Folder = Guid.NewGuid();
-        private Guid SessionId;
-
-        public DoxTests(ServerFixture Server)
-        {
-            this.Server = Server;
-            this.Proxy = new proxy.local.morpheus.Dox(Server.ConnectionString);
-        }
-
-        public async Task InitializeAsync() => this.SessionId = await this.Server.LoginAsync();
-
-        public Task DisposeAsync() => Task.CompletedTask;
+        public DoxTests(ServerFixture Server) : base(Server) { }
 
         private Task<Dox> UploadAsync(string FileName, string Text) =>
             this.Proxy.UploadFileAsync(this.SessionId, Encoding.UTF8.GetBytes(Text), FileName, new DoxInput { DirectoryId = this.Folder });

@@ -15,22 +15,9 @@ using Expression = com.galnotia.sw.model.core.data.Expression;
 
 namespace Tests
 {
-    public class EntityTests : IClassFixture<ServerFixture>, IAsyncLifetime
+    public class EntityTests : DoxProxyTests
     {
-        private readonly ServerFixture Server;
-        private readonly proxy.local.morpheus.Dox Proxy;
-        private readonly Guid Folder = Guid.NewGuid();
-        private Guid SessionId;
-
-        public EntityTests(ServerFixture Server)
-        {
-            this.Server = Server;
-            this.Proxy = new proxy.local.morpheus.Dox(Server.ConnectionString);
-        }
-
-        public async Task InitializeAsync() => this.SessionId = await this.Server.LoginAsync();
-
-        public Task DisposeAsync() => Task.CompletedTask;
+        public EntityTests(ServerFixture Server) : base(Server) { }
 
         private async Task<List<model.local.morpheus.Dox>> AddDoxsAsync(params string[] Names)
         {

@@ -10,6 +10,8 @@ using Microsoft.AspNetCore.Builder;
 
 using Xunit;
 
+using proxy = com.galnotia.sw.client.proxy.standard;
+
 namespace Tests
 {
     /// <summary>Starts the stand-in SW server on a free loopback port for one test class.</summary>
@@ -31,5 +33,24 @@ namespace Tests
         public Task<Guid> LoginAsync() => new Session(this.ConnectionString).LoginAsync(this.Credential);
 
         public async Task DisposeAsync() => await this.App.DisposeAsync();
+    }
+
+    /// <summary>A test class that works through the Dox proxy, logged in, on a directory of its own.</summary>
+    public abstract class DoxProxyTests : IClassFixture<ServerFixture>, IAsyncLifetime
+    {
+        protected readonly ServerFixture Server;
+        protected readonly proxy.local.morpheus.Dox Proxy;
+        protected readonly Guid Folder = Guid.NewGuid();
+        protected Guid SessionId;
+
+        protected DoxProxyTests(ServerFixture Server)
+        {
+            this.Server = Server;
+            this.Proxy = new proxy.local.morpheus.Dox(Server.ConnectionString);
+        }
+
+        public async Task InitializeAsync() => this.SessionId = await this.Server.LoginAsync();
+
+        public Task DisposeAsync() => Task.CompletedTask;
     }
 }
