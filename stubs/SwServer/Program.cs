@@ -138,9 +138,12 @@ namespace SwServer
 
             IResult Search(List<string> Texts)
             {
+                if (Texts.Count == 0)
+                    return Results.Ok(new List<Dox>());
+
                 lock (Doxs)
-                    return Results.Ok(Doxs.Values.Where(x => Texts.Count > 0 && Files.TryGetValue(x.Id, out var Data)
-                        && Texts.All(Text => Encoding.UTF8.GetString(Data).Contains(Text, StringComparison.OrdinalIgnoreCase))).ToList());
+                    return Results.Ok(Doxs.Values.Where(x => Files.TryGetValue(x.Id, out var Data) && Encoding.UTF8.GetString(Data) is var Content
+                        && Texts.All(Text => Content.Contains(Text, StringComparison.OrdinalIgnoreCase))).ToList());
             }
 
             Urls.MapPost("upload/file", async (HttpRequest Request) =>
