@@ -19,6 +19,7 @@ namespace Tests
         public async Task ConnectionStringGivesTheServerOrEmpty()
         {
             Assert.Equal("http://127.0.0.1:5080", ConnectionStringParser.GetValue("timeout=5;server=http://127.0.0.1:5080", "server"));
+            Assert.Equal("http://127.0.0.1:5080", ConnectionStringParser.GetValue("serverpool=2;server=http://127.0.0.1:5080", "server"));
             Assert.Equal("", ConnectionStringParser.GetValue("timeout=5", "server"));
 
             var Proxy = new com.galnotia.sw.client.proxy.standard.local.morpheus.Dox("timeout=5");

@@ -47,14 +47,15 @@ namespace Tests
         public async Task ChangePassword()
         {
             var Credential = this.Server.Credential;
+            var Next = "n?x#/1 %";
             var SessionId = await this.Session.LoginAsync(Credential);
 
-            Assert.False(await this.Session.ChangePasswordAsync(SessionId, "wrong", "next"));
-            Assert.True(await this.Session.ChangePasswordAsync(SessionId, Credential.Password, "next"));
+            Assert.False(await this.Session.ChangePasswordAsync(SessionId, "wrong", Next));
+            Assert.True(await this.Session.ChangePasswordAsync(SessionId, Credential.Password, Next));
             Assert.Equal(Guid.Empty, await this.Session.LoginAsync(Credential));
-            Assert.NotEqual(Guid.Empty, await this.Session.LoginAsync(new Credential { UserName = Credential.UserName, Password = "next" }));
+            Assert.NotEqual(Guid.Empty, await this.Session.LoginAsync(new Credential { UserName = Credential.UserName, Password = Next }));
 
-            Assert.True(await this.Session.ChangePasswordAsync(SessionId, "next", Credential.Password));
+            Assert.True(await this.Session.ChangePasswordAsync(SessionId, Next, Credential.Password));
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using System.Linq.Dynamic.Core;
 using System.Net.Mail;
 using System.Text;
 using System.Text.Json;
+using Microsoft.AspNetCore.Http.Features;
 
 using com.galnotia.sw.model;
 using com.galnotia.sw.model.client.system;
@@ -64,8 +65,13 @@ namespace SwServer
 
             SessionUrls.MapPost("logout/{sid}", (Guid sid) => Sessions.TryRemove(sid, out _) ? Results.Ok() : Results.Unauthorized());
 
-            SessionUrls.MapGet("changepassword/{sid}/{current}/{next}", (Guid sid, string current, string next) =>
+            SessionUrls.MapGet("changepassword/{sid}/{current}/{next}", (Guid sid, HttpContext Context) =>
             {
+                // The route keeps an escaped '/' as %2F, so both passwords are read from the raw path.
+                var Parts = Context.Features.Get<IHttpRequestFeature>().RawTarget.Split('?')[0].Split('/').Select(Uri.UnescapeDataString).ToArray();
+                var current = Parts[^2];
+                var next = Parts[^1];
+
                 lock (Passwords)
                 {
                     if (!Sessions.TryGetValue(sid, out var Session) || Passwords[Session.UserName] != current)

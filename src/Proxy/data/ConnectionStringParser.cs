@@ -17,12 +17,12 @@ namespace com.galnotia.sw.client.proxy.standard.data
                     throw new ArgumentException("Connection string or key are empty.");
 
                 var All = ConnectionString.Split(';');
-                var Get = All.Where(x => x.StartsWith(Key, StringComparison.InvariantCulture));
+                var Get = All.Where(x => x.StartsWith(Key + "=", StringComparison.InvariantCulture));
 
                 if (Get == null || !Get.Any())
                     throw new ArgumentException(string.Format("Connection string doesn't contain a {0} property.", Key));
 
-                var Result = All.SingleOrDefault(x => x.StartsWith(Key, StringComparison.InvariantCulture));
+                var Result = All.SingleOrDefault(x => x.StartsWith(Key + "=", StringComparison.InvariantCulture));
                 return Result.Split('=')[1];
             }
             catch(Exception)

@@ -142,7 +142,7 @@ namespace com.galnotia.sw.client.proxy.standard.core.system
             {
                 using (var HttpClient = new HttpClient())
                 {
-                    var Url = String.Format("{0}/sw/core/system/session/changepassword/{1}/{2}/{3}", this.BaseUrl, SessionId, PasswordCurrent, PasswordNew);
+                    var Url = String.Format("{0}/sw/core/system/session/changepassword/{1}/{2}/{3}", this.BaseUrl, SessionId, Uri.EscapeDataString(PasswordCurrent), Uri.EscapeDataString(PasswordNew));
 
                     var Result = await HttpClient.GetAsync(Url);
 
