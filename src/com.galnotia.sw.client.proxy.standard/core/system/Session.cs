@@ -207,9 +207,8 @@ namespace com.galnotia.sw.client.proxy.standard.core.system
                     if (Result.StatusCode == HttpStatusCode.OK)
                     {
                         var StringJson = await Result.Content.ReadAsStringAsync();
-                        var Session = JsonConvert.DeserializeObject<List<Mandate>>(StringJson);
 
-                        return Session;
+                        return JsonConvert.DeserializeObject<List<Mandate>>(StringJson);
                     }
                     else
                     {
